@@ -1,0 +1,89 @@
+using System;
+using System.Collections.ObjectModel;
+using SyreTec.Models;
+using SyreTec.Properties;
+
+namespace SyreTec.UseCases
+{
+    class PortUseCase
+    {
+
+        public PortUseCase()
+        {
+        }
+
+        public ObservableCollection<string> GetInitialPortSource()
+        {
+            ObservableCollection<string> comboboxPortItemsSource = new ObservableCollection<string>();
+            // Either bypass mode allows only TCP 443, both for the list and for the selected item.
+            if (Settings.Default.UseBypassmode1 || Settings.Default.UseBypassmode2)
+            {
+                comboboxPortItemsSource.Add("TCP 443");
+            }
+            else
+            {
+                comboboxPortItemsSource.Add("Auto");
+                comboboxPortItemsSource.Add("IKEv2");
+                comboboxPortItemsSource.Add("UDP 1194");
+                comboboxPortItemsSource.Add("UDP 53");
+                comboboxPortItemsSource.Add("TCP 443");
+            }
+
+            return comboboxPortItemsSource;
+        }
+
+        public string GetSelectedItem()
+        {
+            if (Settings.Default.UseBypassmode1 || Settings.Default.UseBypassmode2)
+            {
+                return "TCP 443";
+            }
+            else if (!string.IsNullOrEmpty(Settings.Default.lastPortselected))
+            {
+                return Settings.Default.lastPortselected;
+            }
+            else
+            {
+                return "Auto";
+            }
+        }
+
+
+        /// <summary>
+        /// Defaults to IKEv2 with an empty port. It is kept only when Auto is on and the last
+        /// choice is IKEv2. Otherwise a two-part choice like "TCP 443" is split. One-word choices
+        /// such as "Auto" or "IKEv2" keep the default.
+        /// </summary>
+        public DataConnect GetPortAndProtocol()
+        {
+            DataConnect dataConnect = new DataConnect("IKEv2", "");
+            if (!Settings.Default.IsAuto || !IsProtocolIKEv2())
+            {
+                string[] arr = Settings.Default.lastPortselected.Split(' ');
+                if (arr.Length == 2)
+                {
+                    dataConnect.Protocol = arr[0];
+                    dataConnect.Port = arr[1];
+                }
+            }
+            return dataConnect;
+        }
+
+        public Boolean IsProtocolIKEv2()
+        {
+            Settings _setting = Settings.Default;
+            if (_setting.lastPortselected == "IKEv2")
+            {
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+
+        }
+
+
+
+    }
+}

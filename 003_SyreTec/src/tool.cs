@@ -1,0 +1,125 @@
+using System;
+using System.IO.MemoryMappedFiles;
+using System.IO.Pipes;
+
+using System.Management;
+using System.Threading;
+using System.Timers;
+using Microsoft.Win32;
+
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using SyreTec.Scripts;
+using SyreTec.Utils.WindowUtils;
+
+using SyreTec.Utils.TenvisRestApiUtils;
+using System.ComponentModel;
+using System.Windows.Forms;
+using SyreTec.Utils;
+using SyreTec.Properties;
+
+
+using Microsoft.Win32.TaskScheduler;
+using System.Windows.Shell;
+using DotRas;
+using Timer = System.Timers.Timer;
+using Xceed.Wpf.Toolkit;
+
+namespace SyreTec
+{
+    class tool
+    {
+
+        public static Xceed.Wpf.Toolkit.MessageBox customBox()
+        {
+            Xceed.Wpf.Toolkit.MessageBox result;
+            result = new Xceed.Wpf.Toolkit.MessageBox();
+            result.CancelButtonContent = "Cancel";
+            result.CloseButtonVisibility = Visibility.Visible;
+            result.NoButtonContent = "No";
+            result.YesButtonContent = "Yes";
+            result.OkButtonContent = "Click Me !";
+            result.Caption = "My custom caption";
+            result.Text = "My custom message";
+            return result;
+        }
+        /// <summary>
+        /// true removes the old HKLM Run entry and registers a logon task; false deletes the task.
+        /// Every failure is swallowed, so callers get no signal.
+        /// </summary>
+        public static void setTaskStarttup(bool enable)
+        {
+            if (enable == true)
+            {
+                try
+                {
+                    String keyName = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Run";
+
+                    Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName);
+                    Microsoft.Win32.RegistryKey key2 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName, true);
+                    // false lets the delete pass silently when the value is absent. Opening HKLM
+                    // for write needs elevation, otherwise the catch skips this step.
+                    key2.DeleteValue("SyreTec", false);
+                    key2.Close();
+                }
+                catch
+                {
+
+                }
+
+                try
+                {
+                    using (TaskService ts = new TaskService())
+                    {
+                        TaskDefinition td = ts.NewTask();
+                        td.RegistrationInfo.Description = "Startup Program";
+                        td.Triggers.Add(new LogonTrigger { Enabled = true });
+                        // The path comes from the current directory, not the assembly location, so
+                        // it is only right when the process starts from its install folder.
+                        td.Actions.Add(new ExecAction(Environment.CurrentDirectory + "\\SyreTec.exe", "--startup", Environment.CurrentDirectory));
+                        td.Principal.Id = "Author";
+                        // Running at the highest level at logon avoids a UAC prompt on each start.
+                        td.Principal.RunLevel = TaskRunLevel.Highest;
+                        // IgnoreNew leaves a running instance alone when the trigger fires again.
+                        td.Settings.MultipleInstances = TaskInstancesPolicy.IgnoreNew;
+                        td.Settings.DisallowStartIfOnBatteries = true;
+                        td.Settings.StopIfGoingOnBatteries = true;
+                        td.Settings.AllowHardTerminate = true;
+                        td.Settings.StartWhenAvailable = false;
+                        td.Settings.IdleSettings.StopOnIdleEnd = true;
+                        td.Settings.IdleSettings.RestartOnIdle = false;
+                        td.Settings.AllowDemandStart = true;
+                        td.Settings.Enabled = true;
+                        td.Settings.Hidden = false;
+                        td.Settings.RunOnlyIfIdle = false;
+                        td.Settings.WakeToRun = false;
+                        // Registering under the same name replaces any existing task, so repeated
+                        // enabling does not create duplicates.
+                        ts.RootFolder.RegisterTaskDefinition("SyreTec", td);
+                    }
+                }
+                catch
+                {
+
+                }
+            }
+            else
+            {
+                try
+                {
+                    using (TaskService ts = new TaskService())
+                    {
+                        ts.RootFolder.DeleteTask("SyreTec", true);
+                    }
+                }
+                catch
+                {
+
+                }
+            }
+        }
+    }
+}
