@@ -1,77 +1,171 @@
 using System;
-using System.IO.MemoryMappedFiles;
-using System.IO.Pipes;
-
-using System.Management;
-using System.Threading;
-using System.Timers;
-using Microsoft.Win32;
-
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
+using System.Diagnostics;
+using System.Linq;
+using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Media.Animation;
-using SyreTec.Scripts;
-using SyreTec.Utils.WindowUtils;
-
-using SyreTec.Utils.TenvisRestApiUtils;
-using System.Windows.Forms;
-using SyreTec.Utils;
+using System.Windows.Navigation;
+using SyreTec.Models;
 using SyreTec.Properties;
-
-using Microsoft.Win32.TaskScheduler;
-using System.Windows.Shell;
-using DotRas;
-using Timer = System.Timers.Timer;
+using SyreTec.UseCases;
+using SyreTec.Utils;
+using SyreTec.ViewModels;
 
 namespace SyreTec
 {
     /// <summary>
-    /// Interaction logic for ViewLogs.xaml
+    /// The connect screen: server, port, bypass, connect button, logs and notifications, bound to
+    /// a ConnectionViewModel.
     /// </summary>
-    public partial class ViewLogs : System.Windows.Controls.UserControl
+    public partial class MainWindow : Window
     {
-        public ViewLogs()
+        private const string off = "Off";
+
+        public static ViewLogs _viewLogs;
+
+        private readonly ConnectionViewModel viewModel;
+        private readonly PortUseCase portUseCase = new PortUseCase();
+        private readonly ServerUseCase serverUseCase = new ServerUseCase();
+        private readonly UserUseCase userUseCase = new UserUseCase();
+        private readonly MessageUtils messageUtils = new MessageUtils();
+
+        public MainWindow()
         {
             InitializeComponent();
+            _viewLogs = viewLogs;
+
+            DataConnect dataConnect = portUseCase.GetPortAndProtocol();
+            ConnectionData.SetConnectionData(new ConnectionData
+            {
+                Username = Base64Decode(Settings.Default.Username),
+                Password = Base64Decode(Settings.Default.Password)
+            });
+            ConnectionData.SetPortAndProtocol(dataConnect.Protocol, dataConnect.Port);
+            new SessionUseCase().SetPasswordChange();
+
+            viewModel = new ConnectionViewModel();
+            DataContext = viewModel;
+            if (!string.IsNullOrEmpty(Settings.Default.Lastserver))
+            {
+                ConnectionData.SetServerName(Settings.Default.Lastserver);
+                viewModel.LabelServerText = Settings.Default.Lastserver;
+            }
+
+            comboSsh.ItemsSource = new[] { off }.Concat(serverUseCase.GetSshServerList().Select(x => x.Name)).ToList();
+            comboSsh.SelectedItem = Settings.Default.UseBypassmode1 ? Settings.Default.LastSsh : off;
+            comboProxy.ItemsSource = new[] { off }.Concat(serverUseCase.GetProxyList().Select(x => x.Name)).ToList();
+            comboProxy.SelectedItem = Settings.Default.UseBypassmode2 ? Settings.Default.LastProxy : off;
+            fillPorts();
+
+            checkboxStartup.IsChecked = Settings.Default.StartWithWindows;
+            listNotifications.ItemsSource = new NotificationUseCase().GetNotificationList(false);
         }
 
-        private SyreTec.Utils.MessageUtils messageUtils = new SyreTec.Utils.MessageUtils();
+        private static string Base64Decode(string base64EncodedData)
+        {
+            return Encoding.UTF8.GetString(Convert.FromBase64String(base64EncodedData));
+        }
 
+        private void fillPorts()
+        {
+            viewModel.ComboboxPortItemsSource = portUseCase.GetInitialPortSource();
+            viewModel.ComboboxPortItem = portUseCase.GetSelectedItem();
+        }
 
         /// <summary>
-        /// Scrolls down one line per change to follow appended log text; a large append may leave
-        /// the view above the end.
+        /// A connect needs a user who may connect and a chosen server; any other click disconnects.
         /// </summary>
-        private void richTextBoxLog_TextChanged(object sender, TextChangedEventArgs e)
+        private void btnConnect_Click(object sender, RoutedEventArgs e)
         {
-            richTextBoxLog.LineDown();
-        }
-
-        private void btnClear_Click(object sender, RoutedEventArgs e)
-        {
-            richTextBoxLog.Document.Blocks.Clear();
-        }
-
-        private void btnCopy_Click(object sender, RoutedEventArgs e)
-        {
-            TextRange myText = new TextRange(richTextBoxLog.Document.ContentStart, richTextBoxLog.Document.ContentEnd);
-
-            // Clipboard calls must run on the STA UI thread; Invoke runs inline when already on
-            // it.
-            System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
+            if (viewModel.GetStatus() == VpnStatus.Disconnect)
             {
-                // Document text separates paragraphs with "\r\n", so this turns each into
-                // "\r\r\n". Replace("\r") also acts on any lone CR.
-                string copidmylog = myText.Text.Replace("\r", Environment.NewLine);
-                System.Windows.Clipboard.Clear();
-                System.Windows.Clipboard.SetText(copidmylog);
-                messageUtils.ShowMessage("Log coppied.\r\nPress Ctrl+v or Paste for use.", "info");
-            }));
+                if (!userUseCase.GetRoleConnect(Settings.Default.IsExpireUser, Settings.Default.IsBanUser))
+                {
+                    return;
+                }
+                if (string.IsNullOrEmpty(ConnectionData.GetServerIP()))
+                {
+                    messageUtils.ShowMessage("Please select a server.", "info");
+                    return;
+                }
+                Settings.Default.DisFromUser = false;
+            }
+            else
+            {
+                Settings.Default.DisFromUser = true;
+            }
+            viewModel.BtnConnectCommand.Execute(null);
+        }
 
+        private void comboPort_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (comboPort.SelectedItem == null)
+            {
+                return;
+            }
+            Settings.Default.lastPortselected = comboPort.SelectedItem.ToString();
+            Settings.Default.IsAuto = Settings.Default.lastPortselected == Protocol.auto;
+            Settings.Default.Save();
+            DataConnect dataConnect = portUseCase.GetPortAndProtocol();
+            ConnectionData.SetPortAndProtocol(dataConnect.Protocol, dataConnect.Port);
+        }
+
+        /// <summary>
+        /// An SSH server turns bypass mode 1 on and the proxy off; the port list follows.
+        /// </summary>
+        private void comboSsh_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            string name = comboSsh.SelectedItem as string;
+            if (name == null)
+            {
+                return;
+            }
+            Settings.Default.UseBypassmode1 = name != off;
+            if (name != off)
+            {
+                Settings.Default.LastSsh = name;
+                Settings.Default.serverSsh = serverUseCase.GetSshServerList().First(x => x.Name == name).Cmd;
+                comboProxy.SelectedItem = off;
+            }
+            Settings.Default.Save();
+            fillPorts();
+        }
+
+        /// <summary>
+        /// A proxy turns bypass mode 2 on and the SSH tunnel off; the port list follows.
+        /// </summary>
+        private void comboProxy_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            string name = comboProxy.SelectedItem as string;
+            if (name == null)
+            {
+                return;
+            }
+            Settings.Default.UseBypassmode2 = name != off;
+            if (name != off)
+            {
+                Settings.Default.LastProxy = name;
+                comboSsh.SelectedItem = off;
+            }
+            Settings.Default.Save();
+            fillPorts();
+        }
+
+        private void btnSetting_Click(object sender, RoutedEventArgs e)
+        {
+            new ProxySetting { Owner = this }.ShowDialog();
+        }
+
+        private void checkboxStartup_Click(object sender, RoutedEventArgs e)
+        {
+            Settings.Default.StartWithWindows = checkboxStartup.IsChecked == true;
+            tool.setTaskStarttup(Settings.Default.StartWithWindows);
+            Settings.Default.Save();
+        }
+
+        private void link_RequestNavigate(object sender, RequestNavigateEventArgs e)
+        {
+            Process.Start(e.Uri.AbsoluteUri);
         }
     }
-
 }

@@ -12,7 +12,6 @@ using System.Windows.Media.Animation;
 using System.Security.Principal;
 using System.Text;
 using Newtonsoft.Json.Linq;
-using SyreTec.Utils.TenvisRestApiUtils;
 using DotRas;
 using System.Windows.Controls;
 using System.Windows.Shell;

@@ -12,10 +12,7 @@ using Newtonsoft.Json.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using SyreTec.Scripts;
-using SyreTec.Utils.WindowUtils;
 
-using SyreTec.Utils.TenvisRestApiUtils;
 using System.ComponentModel;
 using System.Windows.Forms;
 using SyreTec.Utils;

@@ -1,0 +1,74 @@
+using System;
+using System.IO.MemoryMappedFiles;
+using System.IO.Pipes;
+
+using System.Management;
+using System.Threading;
+using System.Timers;
+using Microsoft.Win32;
+
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media.Animation;
+
+using System.Windows.Forms;
+using SyreTec.Utils;
+using SyreTec.Properties;
+
+using Microsoft.Win32.TaskScheduler;
+using System.Windows.Shell;
+using DotRas;
+using Timer = System.Timers.Timer;
+
+namespace SyreTec
+{
+    /// <summary>
+    /// Interaction logic for ViewLogs.xaml
+    /// </summary>
+    public partial class ViewLogs : System.Windows.Controls.UserControl
+    {
+        public ViewLogs()
+        {
+            InitializeComponent();
+        }
+
+        private SyreTec.Utils.MessageUtils messageUtils = new SyreTec.Utils.MessageUtils();
+
+
+        /// <summary>
+        /// Scrolls down one line per change to follow appended log text; a large append may leave
+        /// the view above the end.
+        /// </summary>
+        private void richTextBoxLog_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            richTextBoxLog.LineDown();
+        }
+
+        private void btnClear_Click(object sender, RoutedEventArgs e)
+        {
+            richTextBoxLog.Document.Blocks.Clear();
+        }
+
+        private void btnCopy_Click(object sender, RoutedEventArgs e)
+        {
+            TextRange myText = new TextRange(richTextBoxLog.Document.ContentStart, richTextBoxLog.Document.ContentEnd);
+
+            // Clipboard calls must run on the STA UI thread; Invoke runs inline when already on
+            // it.
+            System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
+            {
+                // Document text separates paragraphs with "\r\n", so this turns each into
+                // "\r\r\n". Replace("\r") also acts on any lone CR.
+                string copidmylog = myText.Text.Replace("\r", Environment.NewLine);
+                System.Windows.Clipboard.Clear();
+                System.Windows.Clipboard.SetText(copidmylog);
+                messageUtils.ShowMessage("Log coppied.\r\nPress Ctrl+v or Paste for use.", "info");
+            }));
+
+        }
+    }
+
+}
