@@ -137,7 +137,7 @@ namespace SyreTec
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
         }
 
-        private static string Base64Decode(string base64EncodedData)
+        internal static string Base64Decode(string base64EncodedData)
         {
             return Encoding.UTF8.GetString(Convert.FromBase64String(base64EncodedData));
         }

@@ -1,7 +1,5 @@
-using System;
 using System.Diagnostics;
 using System.Linq;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
@@ -37,8 +35,8 @@ namespace SyreTec
             DataConnect dataConnect = portUseCase.GetPortAndProtocol();
             ConnectionData.SetConnectionData(new ConnectionData
             {
-                Username = Base64Decode(Settings.Default.Username),
-                Password = Base64Decode(Settings.Default.Password)
+                Username = LoginWindow.Base64Decode(Settings.Default.Username),
+                Password = LoginWindow.Base64Decode(Settings.Default.Password)
             });
             ConnectionData.SetPortAndProtocol(dataConnect.Protocol, dataConnect.Port);
             new SessionUseCase().SetPasswordChange();
@@ -59,11 +57,6 @@ namespace SyreTec
 
             checkboxStartup.IsChecked = Settings.Default.StartWithWindows;
             listNotifications.ItemsSource = new NotificationUseCase().GetNotificationList(false);
-        }
-
-        private static string Base64Decode(string base64EncodedData)
-        {
-            return Encoding.UTF8.GetString(Convert.FromBase64String(base64EncodedData));
         }
 
         private void fillPorts()
