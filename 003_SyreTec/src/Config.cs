@@ -32,7 +32,12 @@ namespace SyreTec
 
         public static readonly string configDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\SyreTec\config";
 
-        public static readonly string sshTunnelFile = string.Format("{0}\\app\\bin\\{1}\\plink.exe", AppDomain.CurrentDomain.BaseDirectory, architecture);
+        /// <summary>
+        /// The folder of the bundled tools (openvpn.exe, plink.exe, tapinstall.exe).
+        /// </summary>
+        public static readonly string binDir = string.Format("{0}\\app\\bin\\{1}\\", AppDomain.CurrentDomain.BaseDirectory, architecture);
+
+        public static readonly string sshTunnelFile = binDir + "plink.exe";
 
         public static string urlLogin;
         public static string urlSessionConnect;

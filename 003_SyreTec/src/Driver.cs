@@ -1,5 +1,3 @@
-using System;
-
 namespace SyreTec
 {
     /// <summary>
@@ -12,9 +10,8 @@ namespace SyreTec
         /// </summary>
         public static void reinstallTapAdapter()
         {
-            string dir = string.Format("{0}\\app\\bin\\{1}\\", AppDomain.CurrentDomain.BaseDirectory, Config.architecture);
-            Extensions.run(dir + "tapinstall.exe", "remove tap0901");
-            Extensions.run(dir + "tapinstall.exe", "install \"" + dir + "OemVista.inf\" tap0901");
+            Extensions.run(Config.binDir + "tapinstall.exe", "remove tap0901");
+            Extensions.run(Config.binDir + "tapinstall.exe", "install \"" + Config.binDir + "OemVista.inf\" tap0901");
         }
     }
 }

@@ -182,8 +182,9 @@ namespace SyreTec
 
             userData = (JObject)reply["user"];
             Settings.Default.Password = Base64Encode(password);
-            Settings.Default.IsExpireUser = userData["type"]?.ToString() == UserStatus.Expire;
-            Settings.Default.IsBanUser = userData["type"]?.ToString() == UserStatus.Ban;
+            string type = userData["type"]?.ToString();
+            Settings.Default.IsExpireUser = type == UserStatus.Expire;
+            Settings.Default.IsBanUser = type == UserStatus.Ban;
             foreach (string name in replyLists)
             {
                 if (reply[name] != null)

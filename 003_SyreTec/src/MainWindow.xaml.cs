@@ -32,13 +32,12 @@ namespace SyreTec
             InitializeComponent();
             _viewLogs = viewLogs;
 
-            DataConnect dataConnect = portUseCase.GetPortAndProtocol();
             ConnectionData.SetConnectionData(new ConnectionData
             {
                 Username = LoginWindow.Base64Decode(Settings.Default.Username),
                 Password = LoginWindow.Base64Decode(Settings.Default.Password)
             });
-            ConnectionData.SetPortAndProtocol(dataConnect.Protocol, dataConnect.Port);
+            setPortAndProtocol();
             new SessionUseCase().SetPasswordChange();
 
             viewModel = new ConnectionViewModel();
@@ -57,6 +56,12 @@ namespace SyreTec
 
             checkboxStartup.IsChecked = Settings.Default.StartWithWindows;
             listNotifications.ItemsSource = new NotificationUseCase().GetNotificationList(false);
+        }
+
+        private void setPortAndProtocol()
+        {
+            DataConnect dataConnect = portUseCase.GetPortAndProtocol();
+            ConnectionData.SetPortAndProtocol(dataConnect.Protocol, dataConnect.Port);
         }
 
         private void fillPorts()
@@ -99,8 +104,7 @@ namespace SyreTec
             Settings.Default.lastPortselected = comboPort.SelectedItem.ToString();
             Settings.Default.IsAuto = Settings.Default.lastPortselected == Protocol.auto;
             Settings.Default.Save();
-            DataConnect dataConnect = portUseCase.GetPortAndProtocol();
-            ConnectionData.SetPortAndProtocol(dataConnect.Protocol, dataConnect.Port);
+            setPortAndProtocol();
         }
 
         /// <summary>
