@@ -62,16 +62,17 @@ namespace updater {
             Console.Read();
         }
 
-        static void Copy(string sourceDir, string targetDir) {
+        static void Copy(string sourceDir, string targetDir, bool nested = false) {
             try {
                 Directory.CreateDirectory(targetDir);
                 //Copy all files and sub-directories
                 foreach (string file in Directory.GetFiles(sourceDir))
                     File.Copy(file, Path.Combine(targetDir, Path.GetFileName(file)),true);
                 // The nested call copies a subfolder and then empties it; the loop below then
-                // removes the emptied folder.
+                // removes the emptied folder. A nested failure is passed up, so a subfolder that was
+                // not copied is never removed.
                 foreach (string subdir in Directory.GetDirectories(sourceDir))
-                    Copy(subdir, Path.Combine(targetDir, Path.GetFileName(subdir)));
+                    Copy(subdir, Path.Combine(targetDir, Path.GetFileName(subdir)), true);
 
                 // Deletion starts only after every file and subfolder was copied, so an error
                 // keeps the staged files. The staging folder itself is kept.
@@ -86,10 +87,12 @@ namespace updater {
                 foreach (DirectoryInfo i in infos) {
                     i.Delete(true);
                 }
-                // Any Copy call that finishes sets this, including a nested one for a subfolder.
                 complete = true;
             }
             catch (Exception ex) {
+                complete = false;
+                if (nested)
+                    throw;
                 Console.WriteLine(ex.Message);
             }
         }

@@ -10,8 +10,10 @@ namespace ClearCache
         {
             string profile = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\SyreTec";
 
-            // Any delete failure is caught and printed, so the running clients below are still
-            // closed.
+            // The running clients are closed first, so they no longer hold or write the files
+            // being deleted.
+            killSybeZo();
+
             try
             {
                 // Passing true deletes all subfolders and files too; without it, a non-empty
@@ -23,8 +25,6 @@ namespace ClearCache
             {
                 Console.WriteLine(e);
             }
-          
-            killSybeZo();
         }
 
         public static void killSybeZo()
@@ -35,6 +35,7 @@ namespace ClearCache
                 foreach (Process proc in Process.GetProcessesByName("SyreTec Client"))
                 {
                     proc.Kill();
+                    proc.WaitForExit();
                 }
             }
         }

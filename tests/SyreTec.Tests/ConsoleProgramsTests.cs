@@ -23,11 +23,11 @@ namespace SyreTec.Tests
             Directory.Delete(root, true);
         }
 
-        private Process StartStandIn(string name)
+        private Process StartStandIn(string name, string program = "/bin/sleep", string arguments = "60")
         {
             string file = Path.Combine(root, name);
-            File.Copy("/bin/sleep", file);
-            return Process.Start(new ProcessStartInfo(file, "60") { UseShellExecute = false });
+            File.Copy(program, file);
+            return Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false });
         }
 
         private static void RunMono(string exe, string arguments, Action<ProcessStartInfo> setUp = null)
@@ -80,6 +80,13 @@ namespace SyreTec.Tests
                 Assert.Equal("new config", File.ReadAllText(Path.Combine(install, "SyreTec.exe.config")));
                 Assert.Equal("new file", File.ReadAllText(Path.Combine(install, "app", "openvpn.txt")));
                 Assert.Empty(Directory.GetFileSystemEntries(update));
+
+                // A subfolder that can't be copied (a file stands where it goes) stays staged.
+                Directory.CreateDirectory(Path.Combine(update, "tools"));
+                File.WriteAllText(Path.Combine(update, "tools", "plink.txt"), "new tool");
+                File.WriteAllText(Path.Combine(install, "tools"), "old file");
+                RunMono(updater, "copy");
+                Assert.Equal("new tool", File.ReadAllText(Path.Combine(update, "tools", "plink.txt")));
             }
             finally
             {
@@ -93,7 +100,8 @@ namespace SyreTec.Tests
             string profile = Path.Combine(root, "share", "SyreTec");
             Directory.CreateDirectory(Path.Combine(profile, "SyreTec.exe_Url_x", "1.0.0.0"));
             File.WriteAllText(Path.Combine(profile, "SyreTec.exe_Url_x", "1.0.0.0", "user.config"), "<configuration/>");
-            Process client = StartStandIn("SyreTec Client");
+            // The running client keeps writing into the folder, so it must be closed before the delete.
+            Process client = StartStandIn("SyreTec Client", "/bin/sh", "-c \"i=0; while :; do i=$((i+1)); echo x > " + profile + "/$i.tmp; done\"");
             try
             {
                 RunMono(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ClearCache.exe"), "", info =>
