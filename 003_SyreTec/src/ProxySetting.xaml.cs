@@ -386,9 +386,8 @@ namespace SyreTec
             }
             if ((bool)checkboxUseServerLogin.IsChecked == true)
             {
-                // SelectedItem is null when the list is empty, and ToString would then throw out
-                // of the Save handler.
-                Properties.Settings.Default.useAlterdomain = comboBoxchServer.SelectedItem.ToString();
+                // SelectedItem is null when the list is empty; the stored name is then empty.
+                Properties.Settings.Default.useAlterdomain = Convert.ToString(comboBoxchServer.SelectedItem);
                 loadChangedomain();
             }
             checkuseHttps = (bool)checkboxUseHttps.IsChecked;

@@ -74,16 +74,14 @@ namespace SyreTec
                         TaskDefinition td = ts.NewTask();
                         td.RegistrationInfo.Description = "Startup Program";
                         td.Triggers.Add(new LogonTrigger { Enabled = true });
-                        // The path comes from the current directory, not the assembly location, so
-                        // it is only right when the process starts from its install folder.
-                        td.Actions.Add(new ExecAction(Environment.CurrentDirectory + "\\SyreTec.exe", "--startup", Environment.CurrentDirectory));
+                        td.Actions.Add(new ExecAction(AppDomain.CurrentDomain.BaseDirectory + "SyreTec.exe", "--startup", AppDomain.CurrentDomain.BaseDirectory));
                         td.Principal.Id = "Author";
                         // Running at the highest level at logon avoids a UAC prompt on each start.
                         td.Principal.RunLevel = TaskRunLevel.Highest;
                         // IgnoreNew leaves a running instance alone when the trigger fires again.
                         td.Settings.MultipleInstances = TaskInstancesPolicy.IgnoreNew;
-                        td.Settings.DisallowStartIfOnBatteries = true;
-                        td.Settings.StopIfGoingOnBatteries = true;
+                        td.Settings.DisallowStartIfOnBatteries = false;
+                        td.Settings.StopIfGoingOnBatteries = false;
                         td.Settings.AllowHardTerminate = true;
                         td.Settings.StartWhenAvailable = false;
                         td.Settings.IdleSettings.StopOnIdleEnd = true;

@@ -85,6 +85,12 @@ namespace SyreTec.Tests
             Assert.Equal("US9", ConnectionData.GetServerName());
             Assert.Equal("", ConnectionData.GetServerIP());
             Assert.Equal("", ConnectionData.GetDomain());
+
+            ConnectionData.SetServerName("SG1");
+            Settings.Default.keepListIP = "";
+            ConnectionData.SetServerName("JP1");
+            Assert.Equal("", ConnectionData.GetServerIP());
+            Assert.Equal("", ConnectionData.GetDomain());
         }
 
         [Theory]

@@ -49,6 +49,9 @@ namespace SyreTec.Models
             try
             {
                 GetConnectionData().ServerName = name;
+                // Cleared first, so a failed lookup never leaves the previous server's address.
+                GetConnectionData().ServerIP = "";
+                SetDomain("");
                 var SERVER = serverUseCase.GetServerList();
                 var ipserver = SERVER.Where(x => x.Name.Contains(name)).Select(x => x.Ip).FirstOrDefault();
                 var domainServer = SERVER.Where(x => x.Name.Contains(name)).Select(x => x.RemoteId).FirstOrDefault();

@@ -54,12 +54,14 @@ namespace SyreTec.UseCases
         }
 
         /// <summary>
-        /// The tick does not check IsBusy, so a check still running when the timer fires makes
-        /// RunWorkerAsync throw.
+        /// A tick that comes while a check is still running is skipped.
         /// </summary>
         private void TcheckSess(object sender, EventArgs e)
         {
-            worker.RunWorkerAsync();
+            if (!worker.IsBusy)
+            {
+                worker.RunWorkerAsync();
+            }
         }
 
         public void CancelBackgrounWorker()
@@ -134,7 +136,10 @@ namespace SyreTec.UseCases
                 }
 
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                CpostData = string.Empty;
+            }
         }
 
         private void WcheckSessComp(object sender, RunWorkerCompletedEventArgs e)
@@ -187,7 +192,7 @@ namespace SyreTec.UseCases
 
         /// <summary>
         /// Clears the password-changed flag, then runs one synchronous check and sets it back if
-        /// the reply contains code 102 anywhere.
+        /// the reply's status is code 102.
         /// </summary>
         public void SetPasswordChange()
         {
@@ -196,8 +201,17 @@ namespace SyreTec.UseCases
             SetParam2post_Checksess();
             LoginWindow.setPost();
             CpostData = Extensions.post(Config.urlCheckSession, LoginWindow.postdata, false, 10000);
+            try
+            {
+                // As in WcheckSess, only a reply longer than three characters is JSON.
+                if (CpostData.Length > 3)
+                {
+                    CpostData = JObject.Parse(CpostData)["status"].ToString();
+                }
+            }
+            catch (Exception) { }
 
-            if (CpostData.Contains(ErrorCode.PasswordChange))
+            if (CpostData == ErrorCode.PasswordChange)
             {
                 Settings.Default.IsPasswordChange = true;
             }

@@ -27,14 +27,14 @@ namespace SyreTec.Utils
         }
 
         /// <summary>
-        /// Shows a tray balloon for 1000 ms, using the icon of the entry assembly file. The tray
-        /// icon is reused across calls.
+        /// Shows a tray balloon for 1000 ms, using the icon of the entry assembly file, extracted
+        /// once. The tray icon is reused across calls.
         /// </summary>
         public void ShowBalloonTip(string text)
         {
             Application.Current.Dispatcher.Invoke(new System.Action(() =>
             {
-                icon.Icon = Icon.ExtractAssociatedIcon(Assembly.GetEntryAssembly().ManifestModule.Name);
+                icon.Icon = icon.Icon ?? Icon.ExtractAssociatedIcon(Assembly.GetEntryAssembly().Location);
                 icon.Visible = true;
                 icon.BalloonTipTitle = null;
                 icon.BalloonTipText = text;

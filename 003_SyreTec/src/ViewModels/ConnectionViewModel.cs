@@ -560,8 +560,9 @@ namespace SyreTec.ViewModels
 
         private void StartConnectTime()
         {
-            // A fresh instance each time, so the count starts at zero. The old timer was already
-            // stopped when the status went to Disconnect.
+            // A fresh instance each time, so the count starts at zero. The old timer is stopped
+            // first, as Connected can come again without a Disconnect between.
+            _connectionTime.ResetConnectTime();
             _connectionTime = new ConnectionTimeUtils();
             _connectionTime.CountConnectTime(this);
         }

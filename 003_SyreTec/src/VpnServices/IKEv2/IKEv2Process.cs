@@ -167,6 +167,7 @@ namespace SyreTec.VpnServices.IKEv2
             process.Start();
             process.WaitForExit();
             process.StandardOutput.ReadToEnd();
+            process.Dispose();
             // While no timer is running, the time text is "Not Connect", so the log shows zero
             // minutes.
             string text = (_vpnCommon.GetConnectionViewModel().TxtConnectionTime == "Not Connect") ? "0  minutes" : _vpnCommon.GetConnectionViewModel().TxtConnectionTime;

@@ -73,13 +73,16 @@ namespace SyreTec.VpnServices.OpenVpn
                 Application.Current.Dispatcher.Invoke((Action)(
                 delegate
                 {
-                    makeConfigFile(ConnectionData.GetServerIP(), ConnectionData.GetPort(), ConnectionData.GetBypassServer());
+                    serverIp = ConnectionData.GetServerIP();
+                    makeConfigFile(serverIp, ConnectionData.GetPort(), ConnectionData.GetBypassServer());
                     StartConnect();
                 }));
             }
             catch (Exception ex)
             {
-
+                _vpnCommon.WriteLogs(ex.Message, false);
+                _vpnCommon.WriteLogs("Could not start Connection", false);
+                statusDisconnected();
             }
         }
 
@@ -572,7 +575,8 @@ namespace SyreTec.VpnServices.OpenVpn
                     }
                     catch (Exception exx)
                     {
-
+                        _vpnCommon.WriteLogs(exx.Message, false);
+                        Disconnect();
                     }
 
 
