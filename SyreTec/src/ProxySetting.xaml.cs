@@ -366,10 +366,10 @@ namespace SyreTec
                 Properties.Settings.Default.UseProxy = false;
             }
 
-            // An empty entry, or this literal host, keeps the previously stored domain.
+            // An empty entry, or the default domain, keeps the previously stored domain.
             if ((bool)checkboxUseManualDomain.IsChecked == true)
             {
-                if (textBoxDomain.Text != "" && textBoxDomain.Text != "api.vpnprovider.example")
+                if (textBoxDomain.Text != "" && textBoxDomain.Text != Config.defaultDomain)
                 {
                     Properties.Settings.Default.domain = textBoxDomain.Text.Trim();
                 }

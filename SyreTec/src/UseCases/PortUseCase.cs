@@ -18,15 +18,15 @@ namespace SyreTec.UseCases
             // Either bypass mode allows only TCP 443, both for the list and for the selected item.
             if (Settings.Default.UseBypassmode1 || Settings.Default.UseBypassmode2)
             {
-                comboboxPortItemsSource.Add("TCP 443");
+                comboboxPortItemsSource.Add(Protocol.tcp443);
             }
             else
             {
-                comboboxPortItemsSource.Add("Auto");
-                comboboxPortItemsSource.Add("IKEv2");
-                comboboxPortItemsSource.Add("UDP 1194");
-                comboboxPortItemsSource.Add("UDP 53");
-                comboboxPortItemsSource.Add("TCP 443");
+                comboboxPortItemsSource.Add(Protocol.auto);
+                comboboxPortItemsSource.Add(Protocol.ikev2);
+                comboboxPortItemsSource.Add(Protocol.udp1194);
+                comboboxPortItemsSource.Add(Protocol.udp53);
+                comboboxPortItemsSource.Add(Protocol.tcp443);
             }
 
             return comboboxPortItemsSource;
@@ -36,7 +36,7 @@ namespace SyreTec.UseCases
         {
             if (Settings.Default.UseBypassmode1 || Settings.Default.UseBypassmode2)
             {
-                return "TCP 443";
+                return Protocol.tcp443;
             }
             else if (!string.IsNullOrEmpty(Settings.Default.lastPortselected))
             {
@@ -44,7 +44,7 @@ namespace SyreTec.UseCases
             }
             else
             {
-                return "Auto";
+                return Protocol.auto;
             }
         }
 
@@ -56,7 +56,7 @@ namespace SyreTec.UseCases
         /// </summary>
         public DataConnect GetPortAndProtocol()
         {
-            DataConnect dataConnect = new DataConnect("IKEv2", "");
+            DataConnect dataConnect = new DataConnect(Protocol.ikev2, "");
             if (!Settings.Default.IsAuto || !IsProtocolIKEv2())
             {
                 string[] arr = Settings.Default.lastPortselected.Split(' ');
@@ -72,7 +72,7 @@ namespace SyreTec.UseCases
         public Boolean IsProtocolIKEv2()
         {
             Settings _setting = Settings.Default;
-            if (_setting.lastPortselected == "IKEv2")
+            if (_setting.lastPortselected == Protocol.ikev2)
             {
                 return true;
             }

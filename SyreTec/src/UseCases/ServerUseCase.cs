@@ -24,7 +24,7 @@ namespace SyreTec.UseCases
                 serverList = JsonConvert.DeserializeObject<List<Server>>(Settings.Default.privateList).Select(x =>
                 {
                     x.IsPrivate = true;
-                    x.User_type = "pay";
+                    x.User_type = UserStatus.Pay;
                     return x;
                 }).ToList();
             }

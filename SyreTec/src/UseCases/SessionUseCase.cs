@@ -83,7 +83,7 @@ namespace SyreTec.UseCases
             LoginWindow.param2post.Add(new KeyValuePair<string, string>("mac_address", Config.mac_address));
             LoginWindow.param2post.Add(new KeyValuePair<string, string>("server_ip", ConnectionData.GetServerIP()));
             LoginWindow.param2post.Add(new KeyValuePair<string, string>("client_ip", Config.client_ip));
-            LoginWindow.param2post.Add(new KeyValuePair<string, string>("connect_type", (ConnectionData.GetProtocol() == "IKEv2" ? "ikev2" : "openvpn")));
+            LoginWindow.param2post.Add(new KeyValuePair<string, string>("connect_type", (ConnectionData.GetProtocol() == Protocol.ikev2 ? "ikev2" : "openvpn")));
             LoginWindow.param2post.Add(new KeyValuePair<string, string>("connect_port", ConnectionData.GetPort()));
             LoginWindow.param2post.Add(new KeyValuePair<string, string>("connect_proto", ConnectionData.GetProtocol()));
             // A device ID is obtained before the uuid field is read below.

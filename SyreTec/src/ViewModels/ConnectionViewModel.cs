@@ -415,7 +415,7 @@ namespace SyreTec.ViewModels
         /// </summary>
         public void BtnConnect()
         {
-            if (ConnectionData.GetProtocol() != "IKEv2")
+            if (ConnectionData.GetProtocol() != Protocol.ikev2)
             {
                 _connection = openVpn;
             }
@@ -435,7 +435,7 @@ namespace SyreTec.ViewModels
         {
             if (oldStatus == VpnStatus.Connecting && newStatus == VpnStatus.ForceDisconnect)
             {
-                if (oldProtocol == "IKEv2" && !Settings.Default.DisFromUser)
+                if (oldProtocol == Protocol.ikev2 && !Settings.Default.DisFromUser)
                 {
                     BackgroundWorker bg = new BackgroundWorker
                     {
@@ -469,8 +469,7 @@ namespace SyreTec.ViewModels
         /// </summary>
         private void ChangeProtocol()
         {
-            string txt = "UDP 1194";
-            string[] arr = txt.Split(' ');
+            string[] arr = Protocol.udp1194.Split(' ');
             if (arr.Length == 2)
             {
                 DataConnect dataConnect = new DataConnect(arr[0], arr[1]);
@@ -606,7 +605,7 @@ namespace SyreTec.ViewModels
             {
                 string returnData = result.returnData;
 
-                if ((returnData != null) && returnData == "110")
+                if ((returnData != null) && returnData == ErrorCode.ExpireUser)
                 {
                     //Expired 
                     BtnConnect();
@@ -615,13 +614,13 @@ namespace SyreTec.ViewModels
                     Process.Start(Config.urlPayment);
                 }
                 else
-                if ((returnData != null) && returnData == "102")
+                if ((returnData != null) && returnData == ErrorCode.PasswordChange)
                 {
                     //Change Password 
                     BtnConnect();
                     messageUtils.ShowMessage("Your account's password has been changed.\r\nPlease check your account and try again.", "info");
                 }
-                else if (( returnData!= null) &&  returnData == "107")
+                else if (( returnData!= null) &&  returnData == ErrorCode.BanUser)
                 {
                     //BAN
                     BtnConnect();
@@ -646,7 +645,7 @@ namespace SyreTec.ViewModels
             {
                 LoginWindow.setParam2post("");
                 String reponseData = Extensions.post(Config.urlUserinfo, LoginWindow.postdata, false, 5000);
-                if (reponseData == "102")
+                if (reponseData == ErrorCode.PasswordChange)
                 {
                     //Change Password 
                     messageUtils.ShowMessage("Your account's password has been changed.\r\nPlease check your account and try again.", "info");

@@ -284,8 +284,8 @@ namespace SyreTec.VpnServices.IKEv2
         {
             switch (process.ExitCode)
             {
-                case 0:
-                    if (!Settings.Default.DisFromUser && _vpnCommon.GetStatus() != VpnStatus.Connected && _vpnCommon.GetStatus() != VpnStatus.Disconnect && ConnectionData.GetProtocol() == "IKEv2")
+                case ExitStatus.success:
+                    if (!Settings.Default.DisFromUser && _vpnCommon.GetStatus() != VpnStatus.Connected && _vpnCommon.GetStatus() != VpnStatus.Disconnect && ConnectionData.GetProtocol() == Protocol.ikev2)
                     {
                         _vpnCommon.WriteLogs(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), false);
                         _vpnCommon.WriteLogs("Connected Successfully", true);

@@ -19,7 +19,6 @@ namespace SyreTec.VpnServices.OpenVpn
     {
         private MessageUtils messageUtils = new MessageUtils();
         private ServerUseCase serverUseCase = new ServerUseCase();
-        private string mainDir = AppDomain.CurrentDomain.BaseDirectory;
         private string serverIp;
         private string configFile;
         private string configTemplate;
@@ -675,7 +674,7 @@ namespace SyreTec.VpnServices.OpenVpn
         }
         private void loadConfig()
         {
-            ovpnFile = string.Format("{0}\\app\\bin\\{1}\\openvpn.exe", mainDir, Config.architecture);
+            ovpnFile = Config.binDir + "openvpn.exe";
             JObject j;
             List<Server> servers = new List<Server>();
             servers = serverUseCase.GetServerList(false);
@@ -707,7 +706,7 @@ namespace SyreTec.VpnServices.OpenVpn
             {
                 Disconnect();
                 CountPortItem = 3;
-                if (((ConnectionData.GetProtocol() + " " + ConnectionData.GetPort()).Trim() != "IKEv2"))
+                if (((ConnectionData.GetProtocol() + " " + ConnectionData.GetPort()).Trim() != Protocol.ikev2))
                 {
                     messageUtils.ShowMessage("The connection fail!!\n Please change server.", "info");
                 }
