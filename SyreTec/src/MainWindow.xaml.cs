@@ -156,7 +156,7 @@ namespace SyreTec
         private void checkboxStartup_Click(object sender, RoutedEventArgs e)
         {
             Settings.Default.StartWithWindows = checkboxStartup.IsChecked == true;
-            tool.setTaskStarttup(Settings.Default.StartWithWindows);
+            tool.setTaskStartup(Settings.Default.StartWithWindows);
             Settings.Default.Save();
         }
 

@@ -406,8 +406,8 @@ namespace SyreTec
         {
             try
             {
-                var re = JArray.Parse(Properties.Settings.Default.AlternateDomain);
-                foreach (var item in re)
+                var alternateDomains = JArray.Parse(Properties.Settings.Default.AlternateDomain);
+                foreach (var item in alternateDomains)
                 {
                     var itemUrl = item.SelectToken("url");
                     if (item.SelectToken("name").ToString() == comboBoxchServer.SelectedItem.ToString())
@@ -434,9 +434,9 @@ namespace SyreTec
             {
                 string domainAlter = Properties.Settings.Default.AlternateDomain;
 
-                var re = JArray.Parse(domainAlter) as JArray;
+                var alternateDomains = JArray.Parse(domainAlter) as JArray;
                 comboBoxchServer.Items.Clear();
-                foreach (var item in re)
+                foreach (var item in alternateDomains)
                 {
                     var itemName = item.SelectToken("name");
 

@@ -54,7 +54,7 @@ namespace SyreTec
 
         private void btnCopy_Click(object sender, RoutedEventArgs e)
         {
-            TextRange myText = new TextRange(richTextBoxLog.Document.ContentStart, richTextBoxLog.Document.ContentEnd);
+            TextRange logText = new TextRange(richTextBoxLog.Document.ContentStart, richTextBoxLog.Document.ContentEnd);
 
             // Clipboard calls must run on the STA UI thread; Invoke runs inline when already on
             // it.
@@ -62,9 +62,9 @@ namespace SyreTec
             {
                 // Document text separates paragraphs with "\r\n", so this turns each into
                 // "\r\r\n". Replace("\r") also acts on any lone CR.
-                string copidmylog = myText.Text.Replace("\r", Environment.NewLine);
+                string copiedLog = logText.Text.Replace("\r", Environment.NewLine);
                 System.Windows.Clipboard.Clear();
-                System.Windows.Clipboard.SetText(copidmylog);
+                System.Windows.Clipboard.SetText(copiedLog);
                 messageUtils.ShowMessage("Log coppied.\r\nPress Ctrl+v or Paste for use.", "info");
             }));
 

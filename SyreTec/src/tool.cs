@@ -47,7 +47,7 @@ namespace SyreTec
         /// true removes the old HKLM Run entry and registers a logon task; false deletes the task.
         /// Every failure is swallowed, so callers get no signal.
         /// </summary>
-        public static void setTaskStarttup(bool enable)
+        public static void setTaskStartup(bool enable)
         {
             if (enable == true)
             {

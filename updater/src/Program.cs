@@ -45,14 +45,14 @@ namespace updater {
                 try {
                     string appstart = path + "SyreTec.exe";
                     Console.WriteLine(appstart);
-                    Process ProcessObject = new Process();
+                    Process process = new Process();
                     ProcessStartInfo info = new ProcessStartInfo();
                     // "runas" needs UseShellExecute, which is on by default in .NET Framework.
                     info.Verb = "runas";
                     info.FileName = appstart;
 
-                    ProcessObject.StartInfo = info;
-                    ProcessObject.Start();
+                    process.StartInfo = info;
+                    process.Start();
                 }
                 catch (Exception ex) {
                     Console.WriteLine(ex.Message);

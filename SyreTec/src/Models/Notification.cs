@@ -74,7 +74,7 @@ namespace SyreTec.Models
         /// For a date such as 5 March 2024 this gives "05/03/2024"; the dash replace only affects
         /// cultures whose date separator is a dash.
         /// </summary>
-        public string GetFomatDate()
+        public string GetFormatDate()
         {
             return CreateDate.ToString("dd/MM/yyyy").Replace("-", " ");
         }

@@ -18,7 +18,7 @@ namespace SyreTec.UseCases
         {
             List<Notification> notificationList = JsonConvert.DeserializeObject<List<Notification>>(Settings.Default.Notifications);
 
-            notificationList = SetIntital(notificationList, isTH);
+            notificationList = SetInitial(notificationList, isTH);
 
             return notificationList;
         }
@@ -27,14 +27,14 @@ namespace SyreTec.UseCases
         /// Changes each item in place and returns the same list. isTH picks which language's title,
         /// message and link are used. LinkVisible holds "Visible" or "Hidden" as text.
         /// </summary>
-        public List<Notification> SetIntital(List<Notification> notificationList, bool isTH)
+        public List<Notification> SetInitial(List<Notification> notificationList, bool isTH)
         {
             foreach (Notification notification in notificationList)
             {
                 notification.PhotoNoti = notification.GetImageNoti();
                 notification.Title = notification.GetTitle(isTH);
                 notification.Message = notification.GetMessage(isTH);
-                notification.Date = notification.GetFomatDate();
+                notification.Date = notification.GetFormatDate();
                 notification.LinkVisible = !string.IsNullOrEmpty(notification.GetLink(isTH)) ? "Visible" : "Hidden";
                 notification.Url = notification.GetLink(isTH);
             }

@@ -17,7 +17,7 @@ namespace SyreTec.UseCases
     /// </summary>
     internal class SessionUseCase
     {
-        public string CpostData = string.Empty;
+        public string replyData = string.Empty;
         public bool isConnected = false;
         public event EventHandler WorkerCompleted;
 
@@ -28,15 +28,15 @@ namespace SyreTec.UseCases
         public SessionUseCase()
         {
             timer = new DispatcherTimer();
-            timer.Tick += TcheckSess;
+            timer.Tick += timer_Tick;
             // sessionTime must parse as an integer number of seconds; zero or a bad value breaks
             // the constructor.
             timer.Interval = new TimeSpan(0, 0, Convert.ToInt32(Settings.Default.sessionTime));
 
             worker = new BackgroundWorker();
             worker.WorkerSupportsCancellation = true;
-            worker.DoWork += new DoWorkEventHandler(WcheckSess);
-            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WcheckSessComp);
+            worker.DoWork += new DoWorkEventHandler(worker_DoWork);
+            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace SyreTec.UseCases
         /// <summary>
         /// A tick that comes while a check is still running is skipped.
         /// </summary>
-        private void TcheckSess(object sender, EventArgs e)
+        private void timer_Tick(object sender, EventArgs e)
         {
             if (!worker.IsBusy)
             {
@@ -64,7 +64,7 @@ namespace SyreTec.UseCases
             }
         }
 
-        public void CancelBackgrounWorker()
+        public void CancelBackgroundWorker()
         {
             if (worker.IsBusy)
             {
@@ -104,7 +104,7 @@ namespace SyreTec.UseCases
             LoginWindow.param2post.Add(new KeyValuePair<string, string>("signature", LoginWindow.generateSignature(LoginWindow.param2post, bytes)));
         }
 
-        private void WcheckSess(object sender, DoWorkEventArgs e)
+        private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
@@ -119,17 +119,17 @@ namespace SyreTec.UseCases
                 LoginWindow.setPost();
                 // The first call after connecting goes to the session-connect URL, later ones to
                 // the check-session URL.
-                this.CpostData = Extensions.post(!isConnected ? Config.urlSessionConnect : Config.urlCheckSession, LoginWindow.postdata, false, 10000);
+                this.replyData = Extensions.post(!isConnected ? Config.urlSessionConnect : Config.urlCheckSession, LoginWindow.postdata, false, 10000);
                 // This always sets isConnected to true.
                 isConnected = !isConnected || isConnected;
 
                 // Replies of three characters or fewer are left as they are, not parsed as JSON;
-                // on success CpostData holds only the status value.
-                if (!string.IsNullOrEmpty(CpostData) && CpostData.ToList().Count() > 3)
+                // on success replyData holds only the status value.
+                if (!string.IsNullOrEmpty(replyData) && replyData.ToList().Count() > 3)
                 {
-                    JObject o = JObject.Parse(CpostData);
-                    CpostData = o["status"].ToString();
-                    if (CpostData == "True" && LoginWindow.userData["confirm"].ToString() == "0")
+                    JObject o = JObject.Parse(replyData);
+                    replyData = o["status"].ToString();
+                    if (replyData == "True" && LoginWindow.userData["confirm"].ToString() == "0")
                     {
                         messageUtils.ShowMessage("Your account not confirmed \nPlease check your E-mail.", "info");
                     }
@@ -138,16 +138,16 @@ namespace SyreTec.UseCases
             }
             catch (Exception)
             {
-                CpostData = string.Empty;
+                replyData = string.Empty;
             }
         }
 
-        private void WcheckSessComp(object sender, RunWorkerCompletedEventArgs e)
+        private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (e.Cancelled) { return; }
             // Expire, password-change and ban codes each set a persistent flag and stop further
             // checks until the timer is restarted.
-            switch (CpostData)
+            switch (replyData)
             {
                 case ErrorCode.ExpireUser:
                     Settings.Default.IsExpireUser = true;
@@ -168,7 +168,7 @@ namespace SyreTec.UseCases
             // Subscribers get the DataSender as the event sender, not this instance.
             if (isConnected)
             {
-                DataSender dataSender = new DataSender { returnData = CpostData, isConnected = isConnected };
+                DataSender dataSender = new DataSender { returnData = replyData, isConnected = isConnected };
                 WorkerCompleted?.Invoke(dataSender, EventArgs.Empty);
             }
         }
@@ -200,18 +200,18 @@ namespace SyreTec.UseCases
             Settings.Default.IsPasswordChange = false;
             SetParam2post_Checksess();
             LoginWindow.setPost();
-            CpostData = Extensions.post(Config.urlCheckSession, LoginWindow.postdata, false, 10000);
+            replyData = Extensions.post(Config.urlCheckSession, LoginWindow.postdata, false, 10000);
             try
             {
-                // As in WcheckSess, only a reply longer than three characters is JSON.
-                if (CpostData.Length > 3)
+                // As in worker_DoWork, only a reply longer than three characters is JSON.
+                if (replyData.Length > 3)
                 {
-                    CpostData = JObject.Parse(CpostData)["status"].ToString();
+                    replyData = JObject.Parse(replyData)["status"].ToString();
                 }
             }
             catch (Exception) { }
 
-            if (CpostData == ErrorCode.PasswordChange)
+            if (replyData == ErrorCode.PasswordChange)
             {
                 Settings.Default.IsPasswordChange = true;
             }

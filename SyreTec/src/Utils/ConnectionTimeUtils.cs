@@ -12,7 +12,7 @@ namespace SyreTec.Utils
     {
         private int connected_time;
 
-        private DispatcherTimer t = new DispatcherTimer();
+        private DispatcherTimer timer = new DispatcherTimer();
 
         private ConnectionViewModel _connectionViewModel;
 
@@ -23,9 +23,9 @@ namespace SyreTec.Utils
 
         public void CountConnectTime(ConnectionViewModel connectionViewModel)
         {
-            t.Interval = new TimeSpan(0, 1, 0);
-            t.Tick += ConnectTime_Tick;
-            t.Start();
+            timer.Interval = new TimeSpan(0, 1, 0);
+            timer.Tick += ConnectTime_Tick;
+            timer.Start();
             _connectionViewModel = connectionViewModel;
             _connectionViewModel.TxtConnectionTime = "0 minutes";
         }
@@ -41,15 +41,15 @@ namespace SyreTec.Utils
                 this.connected_time++;
                 var time = this.connected_time;
                 _connectionViewModel.TxtConnectionTime = time.ToString() + " minutes";
-                TimeSpan mytimespan = new TimeSpan(0, 0, time, 0);
+                TimeSpan timeSpan = new TimeSpan(0, 0, time, 0);
                 if (time >= 60 && time < 1440)
                 {
-                    _connectionViewModel.TxtConnectionTime = mytimespan.Hours.ToString() + "h " + mytimespan.Minutes.ToString() + "m ";
+                    _connectionViewModel.TxtConnectionTime = timeSpan.Hours.ToString() + "h " + timeSpan.Minutes.ToString() + "m ";
 
                 }
                 else if (time >= 1440)
                 {
-                    _connectionViewModel.TxtConnectionTime = mytimespan.Days.ToString() + "d " + mytimespan.Hours.ToString() + "h " + mytimespan.Minutes.ToString() + "m";
+                    _connectionViewModel.TxtConnectionTime = timeSpan.Days.ToString() + "d " + timeSpan.Hours.ToString() + "h " + timeSpan.Minutes.ToString() + "m";
                 }
 
             }
@@ -64,7 +64,7 @@ namespace SyreTec.Utils
         public void ResetConnectTime()
         {
             this.connected_time = 0;
-            t.Stop();
+            timer.Stop();
         }
 
     }

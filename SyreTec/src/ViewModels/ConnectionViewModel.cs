@@ -441,7 +441,7 @@ namespace SyreTec.ViewModels
                     {
                         WorkerSupportsCancellation = true
                     };
-                    bg.DoWork += bg_waitdisui_dowork;
+                    bg.DoWork += bg_fallback_dowork;
                     bg.RunWorkerAsync();
                 }
             }
@@ -634,7 +634,7 @@ namespace SyreTec.ViewModels
         /// IKEv2Process.Connect dials only from Disconnect, then retries over UDP 1194. Otherwise
         /// it asks the server for user info and shows the reason.
         /// </summary>
-        private void bg_waitdisui_dowork(object sender, DoWorkEventArgs e)
+        private void bg_fallback_dowork(object sender, DoWorkEventArgs e)
         {
             if (ConnectionData.GetIsAuto())
             {
@@ -644,8 +644,8 @@ namespace SyreTec.ViewModels
             else if (!ConnectionData.GetIsAuto())
             {
                 LoginWindow.setParam2post("");
-                String reponseData = Extensions.post(Config.urlUserinfo, LoginWindow.postdata, false, 5000);
-                if (reponseData == ErrorCode.PasswordChange)
+                String responseData = Extensions.post(Config.urlUserinfo, LoginWindow.postdata, false, 5000);
+                if (responseData == ErrorCode.PasswordChange)
                 {
                     //Change Password 
                     messageUtils.ShowMessage("Your account's password has been changed.\r\nPlease check your account and try again.", "info");

@@ -22,7 +22,7 @@ namespace SyreTec.VpnServices.IKEv2
     {
         private IVPNCommon _vpnCommon;
         private Process process = new Process();
-        private RasPhoneBook rasphonbook;
+        private RasPhoneBook rasPhoneBook;
         private RasEntry entry;
         /// <summary>
         /// One fixed entry name is used for the phone book entry and for both rasdial calls, so a
@@ -67,14 +67,14 @@ namespace SyreTec.VpnServices.IKEv2
                     // The list of running rasdial processes is taken before the phone book is
                     // changed. Any that were already running are killed before the new dial
                     // starts.
-                    Process[] array = GetProcessByName();
+                    Process[] runningDials = GetProcessByName();
                     OpenRasPhoneBook();
                     // The old entry is removed before a new one is added under the same name. If
                     // removal throws, no dial is started and the status stays Connecting.
                     if (DeleteRasPhoneBook())
                     {
                         AddRasPhoneBook(GetEntry());
-                        if (array.Length > 0)
+                        if (runningDials.Length > 0)
                         {
                             KillIKEv2();
                         }
@@ -106,7 +106,7 @@ namespace SyreTec.VpnServices.IKEv2
                     {
                         WorkerSupportsCancellation = true
                     };
-                    backgroundWorker.DoWork += bg_waitdisui_dowork;
+                    backgroundWorker.DoWork += bg_disconnect_dowork;
                     backgroundWorker.RunWorkerAsync();
                 }
             }));
@@ -206,8 +206,8 @@ namespace SyreTec.VpnServices.IKEv2
 
         public void OpenRasPhoneBook()
         {
-            rasphonbook = new RasPhoneBook();
-            rasphonbook.Open(RasPhoneBook.GetPhoneBookPath(RasPhoneBookType.AllUsers));
+            rasPhoneBook = new RasPhoneBook();
+            rasPhoneBook.Open(RasPhoneBook.GetPhoneBookPath(RasPhoneBookType.AllUsers));
         }
 
         /// <summary>
@@ -237,8 +237,8 @@ namespace SyreTec.VpnServices.IKEv2
         {
             try
             {
-                rasphonbook.Entries.Add(entry);
-                rasphonbook.Entries[entry.Name].UpdateCredentials(RasPreSharedKey.Client, "YOUR_PRE_SHARED_KEY");
+                rasPhoneBook.Entries.Add(entry);
+                rasPhoneBook.Entries[entry.Name].UpdateCredentials(RasPreSharedKey.Client, "YOUR_PRE_SHARED_KEY");
                 if (entry != null)
                 {
                     RasNetworkProtocols networkProtocols = entry.NetworkProtocols;
@@ -258,9 +258,9 @@ namespace SyreTec.VpnServices.IKEv2
         {
             try
             {
-                if (rasphonbook.Entries.Contains(connectionName))
+                if (rasPhoneBook.Entries.Contains(connectionName))
                 {
-                    rasphonbook.Entries[connectionName].Remove();
+                    rasPhoneBook.Entries[connectionName].Remove();
                 }
                 return true;
             }
@@ -301,7 +301,7 @@ namespace SyreTec.VpnServices.IKEv2
             }
         }
 
-        private void bg_waitdisui_dowork(object sender, DoWorkEventArgs e)
+        private void bg_disconnect_dowork(object sender, DoWorkEventArgs e)
         {
             Disconnect();
         }

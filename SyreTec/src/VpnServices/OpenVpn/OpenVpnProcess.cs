@@ -38,7 +38,7 @@ namespace SyreTec.VpnServices.OpenVpn
         private Process sshTunnelProcess;
         private Process ovpnProcess;
         private DispatcherTimer timewaitconnecting;
-        private DispatcherTimer t2;
+        private DispatcherTimer connectingTimer;
 
         public OpenVpnProcess()
         {
@@ -127,17 +127,17 @@ namespace SyreTec.VpnServices.OpenVpn
                 else
                 {
                     var userFile = string.Empty;
-                    var userSmy = string.Empty;
-                    var AGENT = string.Format("http-proxy-option AGENT {0}", Config.userAgent);
+                    var credentials = string.Empty;
+                    var agent = string.Format("http-proxy-option AGENT {0}", Config.userAgent);
                     if (Settings.Default.HttpProxyIsAuthen)
                     {
                         userFile = configFile + "p";
-                        userSmy = string.Format("{0}\r\n{1}", Settings.Default.HttpProxyUsername, Settings.Default.HttpProxyPassword);
-                        File.WriteAllText(userFile, userSmy);
+                        credentials = string.Format("{0}\r\n{1}", Settings.Default.HttpProxyUsername, Settings.Default.HttpProxyPassword);
+                        File.WriteAllText(userFile, credentials);
                     }
 
                     proxyConfig = string.Format("http-proxy {0} {1} {2}\r\n{3}\r\nhttp-proxy-retry",
-                        Settings.Default.HttpProxyAddress, Settings.Default.HttpProxyPort, userFile.Replace(@"\", @"\\"), AGENT);
+                        Settings.Default.HttpProxyAddress, Settings.Default.HttpProxyPort, userFile.Replace(@"\", @"\\"), agent);
                 }
 
             } else
@@ -148,14 +148,14 @@ namespace SyreTec.VpnServices.OpenVpn
              if (Settings.Default.UseBypassmode2)
             {    
                    var userFile = string.Empty;
-                   var userSmy = string.Empty;
-                   var AGENT = string.Format("http-proxy-option AGENT {0}", Config.userAgent);
-              JObject PxSrj = JObject.Parse(Settings.Default.proxyServer);
-                JObject nConPrj = JObject.Parse(PxSrj[Settings.Default.LastProxy].ToString());
+                   var credentials = string.Empty;
+                   var agent = string.Format("http-proxy-option AGENT {0}", Config.userAgent);
+              JObject proxyServers = JObject.Parse(Settings.Default.proxyServer);
+                JObject proxy = JObject.Parse(proxyServers[Settings.Default.LastProxy].ToString());
                   userFile = configFile + "p";
-                   userSmy = string.Format("{0}\r\n{1}", nConPrj["user"], nConPrj["pass"]);
-                   File.WriteAllText(userFile, userSmy);
-                  proxyConfig = "http-proxy " + nConPrj["ip_address"]?.ToString() + " " + nConPrj["proxy_port"]?.ToString() + " " + userFile.Replace(@"\", @"\\") + "\r\n" + AGENT + "" +
+                   credentials = string.Format("{0}\r\n{1}", proxy["user"], proxy["pass"]);
+                   File.WriteAllText(userFile, credentials);
+                  proxyConfig = "http-proxy " + proxy["ip_address"]?.ToString() + " " + proxy["proxy_port"]?.ToString() + " " + userFile.Replace(@"\", @"\\") + "\r\n" + agent + "" +
                         "\r\nhttp-proxy-retry";
             }
 
@@ -645,13 +645,13 @@ namespace SyreTec.VpnServices.OpenVpn
 
         private void connectingStart()
         {
-            if (t2 != null)
+            if (connectingTimer != null)
             {
-                t2.Stop();
+                connectingTimer.Stop();
             }
-            t2 = new DispatcherTimer();
-            t2.Interval = new TimeSpan(0, 0, 1);
-            t2.Start();
+            connectingTimer = new DispatcherTimer();
+            connectingTimer.Interval = new TimeSpan(0, 0, 1);
+            connectingTimer.Start();
         }
 
 
@@ -687,10 +687,10 @@ namespace SyreTec.VpnServices.OpenVpn
             {
                 j = JObject.Parse(Settings.Default.ServerConfigList);
             }
-            string ConfigKey = (string)j[ConnectionData.GetServerIP()];
+            string configKey = (string)j[ConnectionData.GetServerIP()];
             ConnectionData.SetConfig(
                 JToken.Parse(Settings.Default.ConfigList)
-                .Where(r => r["key"].Value<string>() == ConfigKey)
+                .Where(r => r["key"].Value<string>() == configKey)
                 .FirstOrDefault()["config"].ToString());
             configTemplate = ConnectionData.GetConfig();
             if (configTemplate == "" || (!configTemplate.ToLower().Contains("begin certificate")))
