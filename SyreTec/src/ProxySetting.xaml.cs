@@ -434,7 +434,7 @@ namespace SyreTec
             {
                 string domainAlter = Properties.Settings.Default.AlternateDomain;
 
-                var alternateDomains = JArray.Parse(domainAlter) as JArray;
+                var alternateDomains = JArray.Parse(domainAlter);
                 comboBoxchServer.Items.Clear();
                 foreach (var item in alternateDomains)
                 {

@@ -55,12 +55,11 @@ namespace SyreTec
                 {
                     String keyName = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Run";
 
-                    Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName);
-                    Microsoft.Win32.RegistryKey key2 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName, true);
+                    Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyName, true);
                     // false lets the delete pass silently when the value is absent. Opening HKLM
                     // for write needs elevation, otherwise the catch skips this step.
-                    key2.DeleteValue("SyreTec", false);
-                    key2.Close();
+                    key.DeleteValue("SyreTec", false);
+                    key.Close();
                 }
                 catch
                 {

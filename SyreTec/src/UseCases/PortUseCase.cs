@@ -71,8 +71,7 @@ namespace SyreTec.UseCases
 
         public Boolean IsProtocolIKEv2()
         {
-            Settings _setting = Settings.Default;
-            if (_setting.lastPortselected == Protocol.ikev2)
+            if (Settings.Default.lastPortselected == Protocol.ikev2)
             {
                 return true;
             }

@@ -99,7 +99,7 @@ namespace SyreTec.UseCases
             {
                 // The ping result must convert to an int, or the whole call throws and nothing is
                 // saved.
-                server.Ping = System.Convert.ToInt32(ViewServer.pingServerRes(server.Ip).ToString());
+                server.Ping = System.Convert.ToInt32(ViewServer.pingServerRes(server.Ip));
             }
 
             return SetServerList(serverList, isPrivate);

@@ -35,8 +35,8 @@ namespace SyreTec.UseCases
 
             worker = new BackgroundWorker();
             worker.WorkerSupportsCancellation = true;
-            worker.DoWork += new DoWorkEventHandler(worker_DoWork);
-            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
+            worker.DoWork += worker_DoWork;
+            worker.RunWorkerCompleted += worker_RunWorkerCompleted;
         }
 
         /// <summary>
@@ -120,12 +120,11 @@ namespace SyreTec.UseCases
                 // The first call after connecting goes to the session-connect URL, later ones to
                 // the check-session URL.
                 this.replyData = Extensions.post(!isConnected ? Config.urlSessionConnect : Config.urlCheckSession, LoginWindow.postdata, false, 10000);
-                // This always sets isConnected to true.
-                isConnected = !isConnected || isConnected;
+                isConnected = true;
 
                 // Replies of three characters or fewer are left as they are, not parsed as JSON;
                 // on success replyData holds only the status value.
-                if (!string.IsNullOrEmpty(replyData) && replyData.ToList().Count() > 3)
+                if (!string.IsNullOrEmpty(replyData) && replyData.Length > 3)
                 {
                     JObject o = JObject.Parse(replyData);
                     replyData = o["status"].ToString();

@@ -364,7 +364,7 @@ namespace SyreTec.ViewModels
         {
             get
             {
-                return new ActionCommand(new Action(BtnConnect));
+                return new ActionCommand(BtnConnect);
             }
         }
 
@@ -489,13 +489,12 @@ namespace SyreTec.ViewModels
         /// </summary>
         public void UpdateUI()
         {
-            VpnStatus vpnStatus = _vpnStatus;
-            switch (vpnStatus)
+            switch (_vpnStatus)
             {
                 case VpnStatus.Disconnect:
                     IsSettingEnabled = true;
                     IsServerEnabled = true;
-                    ButtonSettingOpacity = (IconSetting2Opacity = 1.0);
+                    ButtonSettingOpacity = IconSetting2Opacity = 1.0;
                     IsBtnConnectEnabled = true;
                     StatusButtonConnect = "Connect";
                     IconButtonConnect = "Resources/connect.png";
@@ -513,7 +512,7 @@ namespace SyreTec.ViewModels
                 case VpnStatus.Connecting:
                 case VpnStatus.Reconnecting:
                     IsSettingEnabled = false;
-                    ButtonSettingOpacity = (IconSetting2Opacity = 0.3);
+                    ButtonSettingOpacity = IconSetting2Opacity = 0.3;
                         IsServerEnabled = false;
                         // The button stays enabled while connecting, so a second click runs the
                         // disconnect path.
@@ -641,7 +640,7 @@ namespace SyreTec.ViewModels
                 SetStatus(VpnStatus.Disconnect);          
                 ChangeProtocol();
             }
-            else if (!ConnectionData.GetIsAuto())
+            else
             {
                 LoginWindow.setParam2post("");
                 String responseData = Extensions.post(Config.urlUserinfo, LoginWindow.postdata, false, 5000);

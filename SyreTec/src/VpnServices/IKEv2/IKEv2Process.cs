@@ -221,9 +221,7 @@ namespace SyreTec.VpnServices.IKEv2
                 throw new Exception("Server domain is empty.");
             }
 
-            RasDevice device;
-
-            device = RasDevice.GetDevices().Where(x => x.Name.Contains("WAN Miniport (IKEv2)")).FirstOrDefault();
+            RasDevice device = RasDevice.GetDevices().Where(x => x.Name.Contains("WAN Miniport (IKEv2)")).FirstOrDefault();
 
             entry = RasEntry.CreateVpnEntry(connectionName, ConnectionData.GetDomain(), RasVpnStrategy.IkeV2Only, device);
             return entry;

@@ -49,15 +49,14 @@ namespace SyreTec.VpnServices.OpenVpn
 
         private void KillOpenVPN()
         {
-            Process[] processes;
-            processes = Process.GetProcessesByName("openvpn");
+            Process[] processes = Process.GetProcessesByName("openvpn");
             foreach (Process _process in processes)
             {
                 try
                 {
                     _process.Kill();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
                 }
@@ -111,9 +110,9 @@ namespace SyreTec.VpnServices.OpenVpn
                 var list = Settings.Default.ListException.Split('\n'); 
                 for (int i = 0; i < list.Length; i++)
                 {
-                    if (list[i].ToString().Split(',')[1] == "Active")
+                    if (list[i].Split(',')[1] == "Active")
                     {
-                        tmp.Add("route " + list[i].ToString().Split(',')[2] + " 255.255.255.255 net_gateway");
+                        tmp.Add("route " + list[i].Split(',')[2] + " 255.255.255.255 net_gateway");
                     }
                 }
             }
@@ -147,15 +146,13 @@ namespace SyreTec.VpnServices.OpenVpn
             } else
              if (Settings.Default.UseBypassmode2)
             {    
-                   var userFile = string.Empty;
-                   var credentials = string.Empty;
                    var agent = string.Format("http-proxy-option AGENT {0}", Config.userAgent);
               JObject proxyServers = JObject.Parse(Settings.Default.proxyServer);
                 JObject proxy = JObject.Parse(proxyServers[Settings.Default.LastProxy].ToString());
-                  userFile = configFile + "p";
-                   credentials = string.Format("{0}\r\n{1}", proxy["user"], proxy["pass"]);
+                  var userFile = configFile + "p";
+                   var credentials = string.Format("{0}\r\n{1}", proxy["user"], proxy["pass"]);
                    File.WriteAllText(userFile, credentials);
-                  proxyConfig = "http-proxy " + proxy["ip_address"]?.ToString() + " " + proxy["proxy_port"]?.ToString() + " " + userFile.Replace(@"\", @"\\") + "\r\n" + agent + "" +
+                  proxyConfig = "http-proxy " + proxy["ip_address"]?.ToString() + " " + proxy["proxy_port"]?.ToString() + " " + userFile.Replace(@"\", @"\\") + "\r\n" + agent +
                         "\r\nhttp-proxy-retry";
             }
 
@@ -239,8 +236,7 @@ namespace SyreTec.VpnServices.OpenVpn
                 var s = new ProcessStartInfo();
                 s.Verb = "runas";
                 s.FileName = Config.sshTunnelFile;
-                string ssh = string.Empty;
-                ssh = JObject.Parse(Settings.Default.sshServer)[Settings.Default.LastSsh]["cmd"].ToString();
+                string ssh = JObject.Parse(Settings.Default.sshServer)[Settings.Default.LastSsh]["cmd"].ToString();
                 s.Arguments = ssh;
                 lastSsh = ssh;
                 s.UseShellExecute = false;
@@ -268,8 +264,7 @@ namespace SyreTec.VpnServices.OpenVpn
 
         private void KillPlink()
         {
-            Process[] processes;
-            processes = Process.GetProcessesByName("plink");
+            Process[] processes = Process.GetProcessesByName("plink");
             foreach (Process _process in processes)
             {
                 _process.Kill();
@@ -283,7 +278,7 @@ namespace SyreTec.VpnServices.OpenVpn
                 {
                     sshTunnelProcess.Kill();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
                 }
@@ -527,7 +522,7 @@ namespace SyreTec.VpnServices.OpenVpn
                 if (CountRestart == 1 && ConnectionData.GetIsAuto())
                 {
                     CountRestart = 0;
-                    List<Server> servers = new List<Server>();
+                    List<Server> servers;
                     if (Settings.Default.keepListIP == "")
                     {
                         servers = serverUseCase.AllServerList();
@@ -543,7 +538,7 @@ namespace SyreTec.VpnServices.OpenVpn
                         System.Collections.ObjectModel.ObservableCollection<string> ipPorts = portUseCase.GetInitialPortSource();
                         if (CountPortItem < ipPorts.Count)
                         {
-                            var portSelect = (ipPorts)[CountPortItem].Split(' ');
+                            var portSelect = ipPorts[CountPortItem].Split(' ');
                             if (portSelect.Length == 2)
                             {
                                 var requestData = new DataConnect(portSelect[0], portSelect[1]);
@@ -631,13 +626,13 @@ namespace SyreTec.VpnServices.OpenVpn
                         {
                             foreach (var l in Settings.Default.ListException.Split('\n'))
                             {
-                                Extensions.routeDelete(l.ToString().Split(',')[2], "");
+                                Extensions.routeDelete(l.Split(',')[2], "");
                             }
                         }
                     }));
                 }));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 _vpnCommon.SetStatus(VpnStatus.Disconnect);
             }
@@ -676,8 +671,7 @@ namespace SyreTec.VpnServices.OpenVpn
         {
             ovpnFile = Config.binDir + "openvpn.exe";
             JObject j;
-            List<Server> servers = new List<Server>();
-            servers = serverUseCase.GetServerList(false);
+            List<Server> servers = serverUseCase.GetServerList(false);
             var isPrivate = servers.Where(x => x.Name.Contains(ConnectionData.GetServerName())).FirstOrDefault().IsPrivate;
             if (isPrivate)
             {
