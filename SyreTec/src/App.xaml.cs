@@ -1,9 +1,6 @@
 using SingleInstance;
 using System;
 using System.Globalization;
-using System.Reflection;
-using System.Security.Cryptography;
-using System.Security.Principal;
 using System.Threading;
 using System.Windows;
 

@@ -1,22 +1,10 @@
 using System;
 using System.Collections.Generic;
-using SyreTec.Utils;
 using System.ComponentModel;
-using System.IO.MemoryMappedFiles;
-using System.IO.Pipes;
-using System.Linq;
-using System.Management;
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
-using System.Security.Principal;
 using System.Text;
 using Newtonsoft.Json.Linq;
-using DotRas;
-using System.Windows.Controls;
-using System.Windows.Shell;
-using SyreTec.Properties;
-
 
 namespace SyreTec
 {

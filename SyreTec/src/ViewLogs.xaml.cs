@@ -1,27 +1,7 @@
 using System;
-using System.IO.MemoryMappedFiles;
-using System.IO.Pipes;
-
-using System.Management;
-using System.Threading;
-using System.Timers;
-using Microsoft.Win32;
-
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Media.Animation;
-
-using System.Windows.Forms;
-using SyreTec.Utils;
-using SyreTec.Properties;
-
-using Microsoft.Win32.TaskScheduler;
-using System.Windows.Shell;
-using DotRas;
-using Timer = System.Timers.Timer;
 
 namespace SyreTec
 {

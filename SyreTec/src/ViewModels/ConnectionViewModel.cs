@@ -13,7 +13,6 @@ using SyreTec.VpnServices;
 using SyreTec.VpnServices.IKEv2;
 using SyreTec.VpnServices.OpenVpn;
 using SyreTec.UseCases;
-using System.Net.Http;
 
 namespace SyreTec.ViewModels
 {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
@@ -7,7 +6,6 @@ using System.Text;
 using System.Windows;
 using SyreTec.Models;
 using SyreTec.Properties;
-using SyreTec.ViewModels;
 using DotRas;
 using Microsoft.Win32;
 
